@@ -49,7 +49,7 @@ public class smApi
                 );
 
                 // Fazer a chamada assíncrona
-                var response = await httpClient.PostAsync("https://accounts.vendor.example/vendor/api/?_op=position_info", content);
+                var response = await httpClient.PostAsync(WindowsService1.Properties.Settings.Default.position_info_url, content);
 
                 if (response.IsSuccessStatusCode)
                 {

@@ -202,7 +202,7 @@ namespace WindowsService1
                     {
                         if (key != null)
                         {
-                            string quiet = key.GetValue("QuietUninstallString").ToString();
+                            string quiet = key.GetValue("QuietUninstallString")?.ToString();
                             string app = key.GetValue("DisplayName").ToString();
 
                             if (!string.IsNullOrEmpty(quiet))
@@ -211,14 +211,14 @@ namespace WindowsService1
                             }
                             else
                             {
-                                string uninstall = key.GetValue("UninstallString").ToString();
+                                string uninstall = key.GetValue("UninstallString")?.ToString();
 
                                 if (string.IsNullOrEmpty(uninstall))
                                 {
                                     throw new Exception("No explicit uninstall command found in registry");
                                 }
 
-                                return new uninstallCommand(uninstall, uninstallCommand.UninstallType.Quiet, app);
+                                return new uninstallCommand(uninstall, uninstallCommand.UninstallType.RequiredInteraction, app);
                             }
                         }
                         else
