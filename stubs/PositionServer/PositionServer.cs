@@ -44,7 +44,7 @@ namespace PositionServer
                     {
                         context = listener.GetContext();
                     }
-                    catch (HttpListenerException)
+                    catch (Exception ex) when (ex is HttpListenerException || ex is ObjectDisposedException)
                     {
                         return;
                     }
