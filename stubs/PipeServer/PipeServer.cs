@@ -12,19 +12,27 @@ namespace PipeServer
     {
         public static void Main()
         {
+            Listen(Console.WriteLine);
+        }
+
+        /// <summary>
+        /// Never returns: hands each message, and each line of what the pipe does, to print.
+        /// </summary>
+        public static void Listen(Action<string> print)
+        {
             while (true)
             {
                 // Several instances, as the service opens a new connection before the display
                 // app has seen the old one close.
                 var server = new NamedPipeServerStream("IxlaTiaPipe", PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances);
-                Console.WriteLine("listening on IxlaTiaPipe");
+                print("listening on IxlaTiaPipe");
                 server.WaitForConnection();
-                Console.WriteLine("service connected");
-                new Thread(() => Print(server)).Start();
+                print("service connected");
+                new Thread(() => Print(server, print)) { IsBackground = true }.Start();
             }
         }
 
-        private static void Print(NamedPipeServerStream server)
+        private static void Print(NamedPipeServerStream server, Action<string> print)
         {
             var buffer = new byte[4096];
             using (server)
@@ -32,10 +40,10 @@ namespace PipeServer
                 int read;
                 while ((read = server.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    Console.WriteLine(Encoding.UTF8.GetString(buffer, 0, read));
+                    print(Encoding.UTF8.GetString(buffer, 0, read));
                 }
             }
-            Console.WriteLine("service disconnected");
+            print("service disconnected");
         }
     }
 }

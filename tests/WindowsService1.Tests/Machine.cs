@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Pipes;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -44,7 +43,13 @@ namespace WindowsService1.Tests
             Environment.SetEnvironmentVariable("PATH", Stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             Serilog.Log.Logger = new LoggerConfiguration().WriteTo.Sink(new ListSink()).CreateLogger();
             Application.SetUser("Everyone");
-            new Thread(ListenPipe) { IsBackground = true }.Start();
+            new Thread(() => PipeServer.Program.Listen(text =>
+            {
+                lock (PipeText)
+                {
+                    PipeText.Append(text);
+                }
+            })) { IsBackground = true }.Start();
         }
 
         /// <summary>
@@ -114,27 +119,6 @@ namespace WindowsService1.Tests
                 Thread.Sleep(100);
             }
             Assert.True(condition(), "waited in vain for " + what + "; log: " + string.Join(" | ", LogLines));
-        }
-
-        private static void ListenPipe()
-        {
-            while (true)
-            {
-                var server = new NamedPipeServerStream("IxlaTiaPipe", PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances);
-                server.WaitForConnection();
-                new Thread(() =>
-                {
-                    var buffer = new byte[1024];
-                    int read;
-                    while ((read = server.Read(buffer, 0, buffer.Length)) > 0)
-                    {
-                        lock (PipeText)
-                        {
-                            PipeText.Append(Encoding.UTF8.GetString(buffer, 0, read));
-                        }
-                    }
-                }) { IsBackground = true }.Start();
-            }
         }
 
         private static string FindStubs()
