@@ -44,41 +44,41 @@ public class ConfigManager
 
 public class ConfigPosManager
 {
-    public bool EventSimRemoval { get; }
-    public bool MediaOn { get; }
-    public bool MediaSoundOn { get; }
-    public bool CapturePhoto { get; }
-    public bool AppGuardMode { get; }
-    public string Pin { get; }
-    public bool EmailSend { get; }
-    public int EmailFreq { get; }
-    public bool SmsSend { get; }
-    public int SmsFreq { get; }
-    public bool EventPowerRemoval { get; }
-    public int AlarmDelay { get; }
-    public bool EventWarningPower { get; }
-    public string EventWarningPowerN { get; }
-    public int EventWarningPowerX { get; }
-    public bool EventHeadphonesRemoval { get; }
-    public bool EventLostWiFi { get; }
-    public bool SirenSoundEnabled { get; }
-    public string SirenSoundTone { get; }
-    public bool SirenVibration { get; }
-    public int AutoArmDelay { get; }
-    public bool SoftSensorDetection { get; }
-    public bool AppGuardLockedSettings { get; }
-    public bool AppGuardLockedGooglePlay { get; }
-    public bool AutoArmMode { get; }
-    public string EmailAddress1 { get; }
-    public string EmailAddress2 { get; }
-    public string EmailAddress3 { get; }
-    public string EmailAddress4 { get; }
-    public string EmailAddress5 { get; }
-    public bool GeoFenceAlarm { get; }
-    public string GeoFenceUUID { get; }
-    public int MulticastMode { get; }
-    public bool KeepWiFiAlways { get; }
-    public int ScreenBrightness { get; }
+    public bool EventSimRemoval { get; set; }
+    public bool MediaOn { get; set; }
+    public bool MediaSoundOn { get; set; }
+    public bool CapturePhoto { get; set; }
+    public bool AppGuardMode { get; set; }
+    public string Pin { get; set; }
+    public bool EmailSend { get; set; }
+    public int EmailFreq { get; set; }
+    public bool SmsSend { get; set; }
+    public int SmsFreq { get; set; }
+    public bool EventPowerRemoval { get; set; }
+    public int AlarmDelay { get; set; }
+    public bool EventWarningPower { get; set; }
+    public string EventWarningPowerN { get; set; }
+    public int EventWarningPowerX { get; set; }
+    public bool EventHeadphonesRemoval { get; set; }
+    public bool EventLostWiFi { get; set; }
+    public bool SirenSoundEnabled { get; set; }
+    public string SirenSoundTone { get; set; }
+    public bool SirenVibration { get; set; }
+    public int AutoArmDelay { get; set; }
+    public bool SoftSensorDetection { get; set; }
+    public bool AppGuardLockedSettings { get; set; }
+    public bool AppGuardLockedGooglePlay { get; set; }
+    public bool AutoArmMode { get; set; }
+    public string EmailAddress1 { get; set; }
+    public string EmailAddress2 { get; set; }
+    public string EmailAddress3 { get; set; }
+    public string EmailAddress4 { get; set; }
+    public string EmailAddress5 { get; set; }
+    public bool GeoFenceAlarm { get; set; }
+    public string GeoFenceUUID { get; set; }
+    public int MulticastMode { get; set; }
+    public bool KeepWiFiAlways { get; set; }
+    public int ScreenBrightness { get; set; }
 }
 
 public class DisplayDSData

@@ -38,7 +38,11 @@ static class TerminalExecutor
                 var delayTask = Task.Delay(UNISTALL_TIMEOUT, cancellationTokenSource.Token);
 
                 // Esperar pela conclusão das tarefas ou pelo timeout
-                await Task.WhenAny(Task.WhenAll(outputTask, errorTask), delayTask);
+                if (await Task.WhenAny(Task.WhenAll(outputTask, errorTask), delayTask) == delayTask)
+                {
+                    process.Kill();
+                    throw new TimeoutException();
+                }
 
                 // Cancelar o token de cancelamento para parar a tarefa de delay
                 cancellationTokenSource.Cancel();
@@ -47,14 +51,14 @@ static class TerminalExecutor
                 string output = outputTask.Result;
                 string error = errorTask.Result;
 
+                // Aguardar término do processo
+                process.WaitForExit();
+
                 // Verificar se houve algum erro na execução
-                if (!string.IsNullOrEmpty(error))
+                if (process.ExitCode != 0)
                 {
                     throw new Exception(error);
                 }
-
-                // Aguardar término do processo
-                process.WaitForExit();
 
                 return true;
             }

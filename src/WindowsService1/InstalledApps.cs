@@ -80,13 +80,13 @@ namespace WindowsService1
                                     if (uninstallation.type == uninstallCommand.UninstallType.Quiet)
                                     {
                                         UninstallQueue.EnqueueCommand(uninstallation);
-                                    } else
+                                    } else if (!Settings.Default.pending_manual.Contains(uninstallation.command))
                                     {
                                         Settings.Default.pending_manual.Add(uninstallation.command);
                                     }
                                 } else
                                 {
-                                    throw new Exception ("Could not found uninstall command for appkey: " + appKey);
+                                    Log.Info("Could not found uninstall command for appkey: " + appKey);
                                 }
                             }
                         }
@@ -116,6 +116,7 @@ namespace WindowsService1
                     if (p.ProcessName == "msedge")
                     {
                         p.Kill();
+                        p.WaitForExit();
                     }
                 }
 

@@ -203,7 +203,7 @@ namespace WindowsService1
                         if (key != null)
                         {
                             string quiet = key.GetValue("QuietUninstallString")?.ToString();
-                            string app = key.GetValue("DisplayName").ToString();
+                            string app = key.GetValue("DisplayName")?.ToString();
 
                             if (!string.IsNullOrEmpty(quiet))
                             {

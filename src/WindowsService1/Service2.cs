@@ -37,8 +37,8 @@ namespace WindowsService1
             Log.Info("Will stop the Windows Service");
             // -1 is Timeout.Infinite: this stops future ticks, but a callback already running
             // carries on.
-            _timer.Change(-1, -1);
-            _timerH.Change(-1, -1);
+            _timer?.Change(-1, -1);
+            _timerH?.Change(-1, -1);
             WinUtils.PipeClient.FinishComm();
 
         }

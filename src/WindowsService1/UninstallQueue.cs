@@ -13,7 +13,10 @@ namespace WindowsService1
             // Enfileire o comando na fila.
             commandQueue.Enqueue(command);
 
-            Properties.Settings.Default.pending_quiet.Add(command.command);
+            if (!Properties.Settings.Default.pending_quiet.Contains(command.command))
+            {
+                Properties.Settings.Default.pending_quiet.Add(command.command);
+            }
         }
 
         public static async Task<bool> ExecuteCommands()

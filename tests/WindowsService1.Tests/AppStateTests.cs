@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Microsoft.Win32;
 using WindowsService1.Properties;
 using Xunit;
 
@@ -27,6 +28,7 @@ namespace WindowsService1.Tests
             AppState.OnStart();
 
             Assert.Equal("4.2.0", Machine.Value(Machine.AppKey, "AppVersion"));
+            Assert.Equal("1234", GetJson.GetClientConfiguration().Position.Manager.Pin);
             Assert.Equal(0, Machine.Value(Machine.PolicyKey, "DisableRegistryTools"));
             Assert.Contains("preinstalled", Settings.Default.secured_apps.Cast<string>().Select(app => app.ToLower()));
             Machine.WaitFor(() => Machine.Piped("Service_Ready"), "Service_Ready on the pipe");
@@ -107,15 +109,22 @@ namespace WindowsService1.Tests
         {
             AppState.OnStart();
             AppState.OnReady();
-            // Still running while the Edge wipe lists processes: Mono, unlike Windows, fails to
-            // name a process that exits during the listing.
+            // The quiet uninstalls sleep first: Mono, unlike Windows, fails to name a process that
+            // exits while the Edge wipe lists processes.
             Machine.AddApp("QuietApp", "sleep 1 && echo removed > quiet-app-removed.txt", "quiet-app-setup.exe /uninstall");
             Machine.AddApp("ManualApp", null, "manual-app-setup.exe /uninstall");
+            Machine.AddApp("AppWithoutUninstall", null, null);
+            Machine.AddApp("NamelessApp", "sleep 1 && echo removed > nameless-app-removed.txt", null);
+            using (RegistryKey key = Registry.Users.OpenSubKey(Machine.AppsKey + @"\NamelessApp", true))
+            {
+                key.DeleteValue("DisplayName");
+            }
 
             AppState.BackToIdle();
 
             Machine.WaitFor(() => Machine.Logged("QuietApp uninstalled successfully"), "the quiet uninstall");
             Assert.True(File.Exists("quiet-app-removed.txt"));
+            Machine.WaitFor(() => File.Exists("nameless-app-removed.txt"), "the nameless app's uninstall");
             Assert.Empty(Settings.Default.pending_quiet);
             Assert.Equal(new[] { "manual-app-setup.exe /uninstall" }, Settings.Default.pending_manual.Cast<string>());
             Assert.False(Directory.Exists(EdgeData));
@@ -139,11 +148,13 @@ namespace WindowsService1.Tests
         {
             Settings.Default.pending_quiet.Add("echo removed > hourly-removed.txt");
             Settings.Default.pending_quiet.Add("ls /no/such/uninstaller");
+            // Outlasts the 30-second timeout of an uninstall.
+            Settings.Default.pending_quiet.Add("sleep 40");
 
             await AppState.EveryHourCheckup();
 
             Assert.True(File.Exists("hourly-removed.txt"));
-            Assert.Equal(new[] { "ls /no/such/uninstaller" }, Settings.Default.pending_quiet.Cast<string>());
+            Assert.Equal(new[] { "ls /no/such/uninstaller", "sleep 40" }, Settings.Default.pending_quiet.Cast<string>());
         }
     }
 }

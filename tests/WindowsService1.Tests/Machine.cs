@@ -70,7 +70,7 @@ namespace WindowsService1.Tests
             AppState.isStarting = true;
             Directory.CreateDirectory(Path.Combine(Profile, "AppData", "Roaming", "IxlaTiaDisplay4"));
             File.WriteAllText(Path.Combine(Profile, "AppData", "Roaming", "IxlaTiaDisplay4", "config.json"),
-                "{\"App\":{\"Version\":\"4.2.0\"},\"Device\":{\"Position\":\"P100\",\"LocationID\":\"L100\",\"LocationKey\":\"location-key-100\"}}");
+                "{\"App\":{\"Version\":\"4.2.0\"},\"Device\":{\"Position\":\"P100\",\"LocationID\":\"L100\",\"LocationKey\":\"location-key-100\"},\"Position\":{\"Manager\":{\"Pin\":\"1234\"}}}");
             Directory.CreateDirectory(Path.Combine(Profile, "AppData", "Local", "Microsoft", "Edge", "User Data", "Default"));
             while (LogLines.TryDequeue(out _))
             {
