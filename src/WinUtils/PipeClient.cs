@@ -17,7 +17,7 @@ namespace WinUtils
         private static NamedPipeClientStream _pipeClientStream;
         private static StreamWriter _streamWriter;
 
-        public static async void Sent(Cmd cmd)
+        public static async void Send(Cmd cmd)
         {
             try
             {
@@ -31,7 +31,7 @@ namespace WinUtils
                     Log.Info("Pipe wasnt connected");
                     if (await Connect())
                     {
-                        Sent(cmd);
+                        Send(cmd);
                     }
                     else
                     {

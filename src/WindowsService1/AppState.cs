@@ -73,7 +73,7 @@ namespace WindowsService1
         {
             if (!isDisarmed && !isStarting)
             {
-                WinUtils.PipeClient.Sent(WinUtils.PipeClient.Cmd.Show_Idle);
+                WinUtils.PipeClient.Send(WinUtils.PipeClient.Cmd.Show_Idle);
                 RegistryAccess.EnableAccessForUser();
                 InstalledApps.DeleteNewInstalled();
                 InstalledApps.DeleteEdgeData();
@@ -90,7 +90,7 @@ namespace WindowsService1
             RegistryAccess.SetAppVersion();
             SecureInstalledApps(SecureType.AppInitialization);
             await WinUtils.PipeClient.Start();
-            WinUtils.PipeClient.Sent(WinUtils.PipeClient.Cmd.Service_Ready);
+            WinUtils.PipeClient.Send(WinUtils.PipeClient.Cmd.Service_Ready);
         }
 
         public static void OnReady ()
@@ -109,7 +109,7 @@ namespace WindowsService1
         {
             if (!isDisarmed && !isStarting)
             {
-                WinUtils.PipeClient.Sent(WinUtils.PipeClient.Cmd.Leave_Idle);
+                WinUtils.PipeClient.Send(WinUtils.PipeClient.Cmd.Leave_Idle);
                 RegistryAccess.BlockAccessForUser();
             }
         }

@@ -54,7 +54,7 @@ namespace WindowsService1
 
                     // A false result becomes an exception, so the success line is logged only when
                     // validation passed.
-                    bool success = await SetDnsAddresses(currentNetwork.InterfaceName, displaySettings);
+                    bool success = await SetDnsAddresses(currentNetwork.NetworkInterface, displaySettings);
 
                     if (!success)
                     {

@@ -7,7 +7,7 @@ namespace WindowsService1
 {
     class NetworkDetails
     {
-        public NetworkInterface InterfaceName { get; set; }
+        public NetworkInterface NetworkInterface { get; set; }
         public List<string> DnsAddresses { get; set; }
 
         public NetworkDetails(NetworkInterface currInterface, List<string> dnsAddresses)
@@ -22,7 +22,7 @@ namespace WindowsService1
                 throw new ArgumentNullException(nameof(dnsAddresses), "DNS addresses must not be null or empty.");
             }
 
-            InterfaceName = currInterface;
+            NetworkInterface = currInterface;
             DnsAddresses = dnsAddresses;
         }
     }
