@@ -11,9 +11,7 @@ class GetJson
         try
         {
             string jsonContent = File.ReadAllText(filePath);
-            Configuration configJson = JsonConvert.DeserializeObject<Configuration>(jsonContent) ?? throw new Exception("Config file is not accessible");
-
-            return configJson;
+            return JsonConvert.DeserializeObject<Configuration>(jsonContent) ?? throw new Exception("Config file is not accessible");
         }
         catch (Exception ex)
         {

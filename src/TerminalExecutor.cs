@@ -47,8 +47,7 @@ static class TerminalExecutor
                 // Cancelar o token de cancelamento para parar a tarefa de delay
                 cancellationTokenSource.Cancel();
 
-                // Capturar saída e erro
-                string output = outputTask.Result;
+                // Capturar erro
                 string error = errorTask.Result;
 
                 // Aguardar término do processo

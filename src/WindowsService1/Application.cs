@@ -25,8 +25,7 @@ namespace WindowsService1
 
                 NTAccount ntAccount = new NTAccount(userName);
                 SecurityIdentifier securityIdentifier = (SecurityIdentifier)ntAccount.Translate(typeof(SecurityIdentifier));
-                string sid = securityIdentifier.Value;
-                return sid;
+                return securityIdentifier.Value;
             }
             catch (Exception ex)
             {

@@ -181,8 +181,7 @@ namespace WindowsService1
                 if (ipInterfaceProperties.DnsAddresses.Count > 0)
                 {
                     var ips = ipInterfaceProperties.DnsAddresses.ToList().Select(s => s.ToString()).ToList();
-                    NetworkDetails details = new NetworkDetails(activeNetwork, ips);
-                    return details;
+                    return new NetworkDetails(activeNetwork, ips);
                 }
                 return null;
             }

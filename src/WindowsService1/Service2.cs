@@ -26,7 +26,7 @@ namespace WindowsService1
         /// </summary>
         protected override async void OnStart(string[] args)
         {
-           var comms = await WinUtils.PipeClient.Start();
+           await WinUtils.PipeClient.Start();
           // Callbacks are async lambdas, so a tick can begin while the previous one is still
           // awaiting.
           _timer = new Timer((async e => await TimerElapsed()), null, 0, 600000);
