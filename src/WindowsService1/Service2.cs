@@ -35,10 +35,9 @@ namespace WindowsService1
         protected override void OnStop()
         {
             Log.Info("Will stop the Windows Service");
-            // -1 is Timeout.Infinite: this stops future ticks, but a callback already running
-            // carries on.
-            _timer?.Change(-1, -1);
-            _timerH?.Change(-1, -1);
+            // This stops future ticks, but a callback already running carries on.
+            _timer?.Change(Timeout.Infinite, Timeout.Infinite);
+            _timerH?.Change(Timeout.Infinite, Timeout.Infinite);
             WinUtils.PipeClient.FinishComm();
 
         }
