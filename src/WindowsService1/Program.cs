@@ -165,15 +165,9 @@ namespace WindowsService1
                         logdir,
                         Serilog.Events.LogEventLevel.Verbose,
                           "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] {Message:lj}{NewLine}{Exception}",
-                        null,
-                          1000000,
-                        null,
-                        false,
-                        false,
-                        null,
-                        Serilog.RollingInterval.Day,
-                        false,
-                        14)                       
+                        fileSizeLimitBytes: 1000000,
+                        rollingInterval: Serilog.RollingInterval.Day,
+                        retainedFileCountLimit: 14)
                       .CreateLogger();
             }
             catch (Exception Ex)
